@@ -1,0 +1,26 @@
+namespace Gardavan.Business.DataContracts
+{
+    /// <summary>
+    /// The two enums have identical members but are distinct types and do not convert implicitly.
+    /// </summary>
+    public class Enums
+    {
+        public enum TimePeriod
+        {
+            Hourly,
+            Daily,
+            Weekly,
+            Monthly,
+            Usage
+        }
+
+        public enum RequestType
+        {
+            Hourly,
+            Daily,
+            Weekly,
+            Monthly,
+            Usage
+        }
+    }
+}
