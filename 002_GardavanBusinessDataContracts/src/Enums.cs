@@ -11,7 +11,8 @@ namespace Gardavan.Business.DataContracts
             Daily,
             Weekly,
             Monthly,
-            Usage
+            Usage,
+            Day = Daily
         }
 
         public enum RequestType
@@ -20,7 +21,11 @@ namespace Gardavan.Business.DataContracts
             Daily,
             Weekly,
             Monthly,
-            Usage
+            Usage,
+            Combined = Hourly,
+            Week = Weekly,
+            MonthlyCombined = Monthly,
+            Month = Usage
         }
     }
 }

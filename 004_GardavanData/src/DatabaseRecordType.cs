@@ -46,6 +46,31 @@ namespace Gardavan.Data
         /// This code stands apart from the contiguous 0 to 35 range, so new types can be added
         /// below it without a collision.
         /// </summary>
-        STP_ACTION = 100
+        STP_ACTION = 100,
+
+        /// <summary>
+        /// Names the engines and the store use for the codes above.
+        /// </summary>
+        Event = START_TREATMENT,
+        SignalStatus = START_TREATMENT,
+        Z1_24MstreamSignalStatusRecord = START_TREATMENT,
+        Z1_24MstreamPressureReportRecord = STOP_TREATMENT,
+        Z1_24HoursDailyHistoryWithLeakRecord = AIRLEAK_START,
+        Z1_24HoursDailyHistoryWithLeakRecord_2 = AIRLEAK_STOP,
+        Z1_15MinTreatmentRecord = DEVICE_RESET,
+        EPAPressure = STAT_PRESSURE,
+        A = APNEA,
+        H = HYPOPNEA,
+        P = DEVICE_PAUSED,
+        RotateToBack = ROLL_BACK,
+        RotateToRight = ROLL_RIGHT,
+        RESET = DEVICE_RESET,
+        START_APNEA = APNEA,
+        START_HYPOPNEA = HYPOPNEA,
+        LEAK_DETECTED_AT = AIRLEAK_START,
+        START_FAULT_MODE_STARTING = AIRLEAK_STOP,
+        END_FAULT_MODE_ENDING = ROLL_BACK,
+        FAULT_MODE_RESTART_STARTING = ROLL_RIGHT,
+        ENCODED_DATA = STAT_PRESSURE
     }
 }

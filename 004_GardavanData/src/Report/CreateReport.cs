@@ -15,12 +15,12 @@ namespace Gardavan.Data.Report
         private Font whiteFont;
         private Font whiteBoldFont;
         private Font blueBoldFont;
-        private Color titleBackground = new Color(1, 112, 194);
-        private Color rowBackground = new Color(215, 227, 243);
-        private Color tableBackground = new Color(157, 169, 195);
-        private Color borderColor = new Color(157, 169, 195);
-        private Color white = new Color(255, 255, 255);
-        private Color black = new Color(0, 0, 0);
+        private BaseColor titleBackground = new BaseColor(1, 112, 194);
+        private BaseColor rowBackground = new BaseColor(215, 227, 243);
+        private BaseColor tableBackground = new BaseColor(157, 169, 195);
+        private BaseColor borderColor = new BaseColor(157, 169, 195);
+        private BaseColor white = new BaseColor(255, 255, 255);
+        private BaseColor black = new BaseColor(0, 0, 0);
 
         public CreateReport()
         {
@@ -57,7 +57,7 @@ namespace Gardavan.Data.Report
 
             document.Open();
 
-            Image img = Image.GetInstance(Properties.Resources.Z1, System.Drawing.Imaging.ImageFormat.Jpeg);
+            Image img = Image.GetInstance(ToBytes(Properties.Resources.Z1, System.Drawing.Imaging.ImageFormat.Jpeg));
             img.ScaleToFit(80, 40);
             Chunk imgChunk = new Chunk(img, 0, 0);
             Paragraph imgParagrapth = new Paragraph();
@@ -161,9 +161,8 @@ namespace Gardavan.Data.Report
             useAmbitCell.DisableBorderSide(Rectangle.BOTTOM_BORDER);
             tableGrafico.AddCell(useAmbitCell);
 
-            // The true argument scales each graph to fit the 400-point table width; Color.WHITE is
-            // passed as the background colour for the bitmap conversion.
-            PdfPCell useAmbitCellImageCell = new PdfPCell(Image.GetInstance(report.usageGraphBitmap, Color.WHITE), true);
+            // The true argument scales each graph to fit the 400-point table width.
+            PdfPCell useAmbitCellImageCell = new PdfPCell(Image.GetInstance(ToBytes(report.usageGraphBitmap, System.Drawing.Imaging.ImageFormat.Png)), true);
             useAmbitCellImageCell.BorderColor = this.borderColor;
             useAmbitCellImageCell.DisableBorderSide(Rectangle.TOP_BORDER | Rectangle.BOTTOM_BORDER);
             useAmbitCellImageCell.Padding = 5;
@@ -173,7 +172,7 @@ namespace Gardavan.Data.Report
             pressureAmbitCell.DisableBorderSide(Rectangle.TOP_BORDER | Rectangle.BOTTOM_BORDER);
             tableGrafico.AddCell(pressureAmbitCell);
 
-            PdfPCell pressureAmbitCellImageCell = new PdfPCell(Image.GetInstance(report.pressureGraphBitmap, Color.WHITE), true);
+            PdfPCell pressureAmbitCellImageCell = new PdfPCell(Image.GetInstance(ToBytes(report.pressureGraphBitmap, System.Drawing.Imaging.ImageFormat.Png)), true);
             pressureAmbitCellImageCell.BorderColor = this.borderColor;
             pressureAmbitCellImageCell.DisableBorderSide(Rectangle.TOP_BORDER);
             pressureAmbitCellImageCell.Padding = 5;
@@ -232,7 +231,7 @@ namespace Gardavan.Data.Report
         /// <summary>
         /// Label in bold and value in regular type share one phrase, separated by a single space.
         /// </summary>
-        private PdfPCell createCell(string label, string text, Color backgroundColor, int colspan=1) {
+        private PdfPCell createCell(string label, string text, BaseColor backgroundColor, int colspan=1) {
             Paragraph labelParagraph = new Paragraph(label + " ", blackBoldFont);
             Paragraph valueParagraph = new Paragraph(text, blackFont);
             labelParagraph.Add(valueParagraph);
@@ -244,6 +243,16 @@ namespace Gardavan.Data.Report
             informationCell.PaddingBottom = 5;
             informationCell.Colspan = colspan;
             return informationCell;
+        }
+
+        /// <summary>
+        /// The PDF library takes images as encoded bytes, so a bitmap is saved in the given format first.
+        /// </summary>
+        private static byte[] ToBytes(System.Drawing.Image image, System.Drawing.Imaging.ImageFormat format) {
+            using (MemoryStream stream = new MemoryStream()) {
+                image.Save(stream, format);
+                return stream.ToArray();
+            }
         }
     }
 }

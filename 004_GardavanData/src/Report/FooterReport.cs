@@ -49,7 +49,7 @@ namespace Gardavan.Data.Report
 
             Rectangle pageSize = document.PageSize;
 
-            cb.SetRGBColorFill(100, 100, 100);
+            cb.SetRgbColorFill(100, 100, 100);
 
             cb.BeginText();
             cb.SetFontAndSize(baseFont, 8);

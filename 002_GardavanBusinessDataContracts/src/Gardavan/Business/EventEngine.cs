@@ -5,12 +5,14 @@ using System.IO;
 using Gardavan.Business.DataContracts;
 using Gardavan.Data.DataObjects;
 using Gardavan.Data;
-using Gardavan.Business.DataContracts.Enums;
+using static Gardavan.Business.DataContracts.Enums;
 using Gardavan.Common;
 
-using Gardavan.Common.Enums;
+using static Gardavan.Common.Enums;
 using System.Data;
-using Gardavan.Common.Logging;
+using TimePeriod = Gardavan.Business.DataContracts.Enums.TimePeriod;
+using RequestType = Gardavan.Business.DataContracts.Enums.RequestType;
+using Event = Gardavan.Data.DataObjects.Event;
 using EventSummary = Gardavan.Business.DataContracts.EventSummary;
 using DataEventSummary = Gardavan.Data.DataObjects.EventSummary;
 
@@ -538,10 +540,9 @@ namespace Gardavan.Business
 
                     threshold.Sort();
                     // Percentile pick from the sorted pressures: index is pressureCount*95/100 in
-                    // integer math, so 20 readings give index 19 and 10 give index 9, the last. It
-                    // needs at least one stored pressure, because with none the list is empty and
-                    // the lookup throws, which ends as SystemError.
-                    response.PressureSum = threshold[((pressureCount) * 95) / 100];
+                    // integer math, so 20 readings give index 19 and 10 give index 9, the last. A
+                    // window with treatment but no stored pressure gives 0.
+                    response.PressureSum = pressureCount > 0 ? threshold[((pressureCount) * 95) / 100] : 0;
                     // Count is set to 1 so that PressureSum/PressureCount gives the percentile
                     // value itself.
                     response.PressureCount = 1;
