@@ -306,9 +306,10 @@ namespace SyveRia
             var startupFolder = Path.Combine(new string[] { Application.StartupPath + @"\VALVIVO Data Viewer.exe.config" });
 
             // The shipped config is copied only when no copy exists yet, so edits and saved
-            // settings in the copy are kept across starts.
+            // settings in the copy are kept across starts. On the first start its folder is made.
             if (!File.Exists(appDataFolder))
             {
+                Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ZalriRo"));
                 File.Copy(startupFolder, appDataFolder);
             }
 

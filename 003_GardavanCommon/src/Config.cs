@@ -16,7 +16,7 @@ namespace Gardavan.Common
 
         /** Chart Config */
         public ChartType ChartType { get; set; }
-        private static ChartViewType currentChartType { get; set; }
+        private ChartViewType currentChartType { get; set; }
 
         public ChartViewType CurrentChartType
         {

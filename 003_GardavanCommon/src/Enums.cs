@@ -27,7 +27,15 @@ namespace Gardavan.Common
             Monthly,
             Usage,
             Sharing,
-            Unknown
+            Unknown,
+            Day = Daily,
+            ChartTypeDay = Daily,
+            Week = Weekly,
+            ChartTypeWeek = Weekly,
+            MonthByWeek = Monthly,
+            ChartTypeMonth = Monthly,
+            Month = Usage,
+            ChartTypeUsage = Usage
         }
 
         public enum ChartViewType
@@ -38,7 +46,12 @@ namespace Gardavan.Common
             ApneasAndHypopneas,
             Ahi,
             Leaks,
-            Pressure
+            Pressure,
+            LeakView = Leaks,
+            ChartMain = All,
+            ChartReportPressure = Pressure,
+            ChartProgressive = Ahi,
+            ChartDisplay = Pressure
         }
     }
 }

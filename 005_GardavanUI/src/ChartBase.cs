@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using Gardavan.Business;
 using Gardavan.Business.DataContracts;
 using Gardavan.Common;
-using Gardavan.Common.Enums;
+using static Gardavan.Common.Enums;
 using Gardavan.Data;
 using Gardavan.UI.Properties;
 using Gardavan.UI.Utils;
@@ -325,6 +325,18 @@ namespace Gardavan.UI {
                         }
                     }
                 }
+            } else if (Config.ChartType == ChartType.Month) {
+                // The usage chart holds months of days: the months of the range are taken with
+                // their days trimmed to the range, and each month's usage is rebuilt from its days.
+                export = summaries.Where(s => s.Key >= startDate.SetDate(startDate.Year, startDate.Month, 1, 12, 0, 0) && s.Key <= endDate.SetDate(endDate.Year, endDate.Month, 1, 12, 0, 0)).Select(x => new EventSummary(x.Value)).ToList();
+                foreach (EventSummary months in export) {
+                    months.Summaries = months.Summaries.Where(s => s.SummaryDate >= startDate && s.SummaryDate <= endDate).ToList();
+                    months.Clear();
+                    foreach (EventSummary days in months.Summaries) {
+                        months.TreatmentTime += days.TreatmentTime;
+                        months.TotalTreatmentTime += days.TotalTreatmentTime;
+                    }
+                }
             } else {
                 // Any other chart type exports an empty list.
                 export = new List<EventSummary>();
@@ -424,7 +436,7 @@ namespace Gardavan.UI {
         
         public abstract void AddSummaries(DateTime? target);
 
-        public void PreloadSummaries(DateTime? target) {
+        public void PreloadSummaries(DateTime? target = null) {
             var work = new BackgroundWorker();
             // AddSummaries runs on a thread-pool thread, so subclasses must tolerate being called
             // off the UI thread, and may be called at the same time as UI-thread reads of

@@ -5,7 +5,6 @@ using System.Linq;
 using Gardavan.Common;
 using System;
 using System.Windows.Forms;
-using Dsms.UI;
 using Gardavan.UI.Utils;
 using Gardavan.UI.Properties;
 
@@ -82,7 +81,7 @@ namespace Gardavan.UI
                 {
                     StartDate = startDate.AddDays(i),
                     EndDate = startDate.AddDays(i + 1),
-                    TimePeriod = Business.DataContracts.Enums.TimePeriod.Daily,
+                    TimePeriod = Business.DataContracts.Enums.TimePeriod.Hourly,
                     RequestType = Business.DataContracts.Enums.RequestType.Combined,
                     DeviceId = DeviceId
                 });
@@ -159,7 +158,7 @@ namespace Gardavan.UI
                 {
                     StartDate = startDate.AddDays(i),
                     EndDate = startDate.AddDays(i + 1),
-                    TimePeriod = Business.DataContracts.Enums.TimePeriod.Daily,
+                    TimePeriod = Business.DataContracts.Enums.TimePeriod.Hourly,
                     RequestType = Business.DataContracts.Enums.RequestType.Combined,
                     DeviceId = DeviceId
                 });

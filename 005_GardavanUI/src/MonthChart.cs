@@ -6,7 +6,6 @@ using Gardavan.Common;
 using System.ComponentModel;
 using System;
 using System.Windows.Forms;
-using Dsms.UI;
 using Gardavan.UI.Utils;
 using System.Runtime.CompilerServices;
 using Gardavan.UI.Properties;
@@ -57,7 +56,7 @@ namespace Gardavan.UI
             Chart.SetTitle("");
             minimumDate = DateTime.Now.SetTime(12, 00, 00);
             maximumDate = DateTime.Now.SetTime(12, 00, 00);
-            Index = new DateTimeIndex(Common.Enums.ChartType.Month, minimumDate, maximumDate);
+            Index = new DateTimeIndex(Common.Enums.ChartType.MonthByWeek, minimumDate, maximumDate);
         }
 
         /// <summary>
@@ -86,7 +85,7 @@ namespace Gardavan.UI
                 {
                     StartDate = oldestSummaryDate.AddMonths(i),
                     EndDate = oldestSummaryDate.AddMonths(1 + i),
-                    TimePeriod = Business.DataContracts.Enums.TimePeriod.Monthly,
+                    TimePeriod = Business.DataContracts.Enums.TimePeriod.Weekly,
                     RequestType = Business.DataContracts.Enums.RequestType.MonthlyCombined,
                     DeviceId = DeviceId
                 });
@@ -104,7 +103,7 @@ namespace Gardavan.UI
             Config.MaxDate = Summaries.OrderBy(s => s.Value.SummaryDate).Last().Value.EndTime;
 
             if (Index == null)
-                Index = new DateTimeIndex(Common.Enums.ChartType.Month, minimumDate, maximumDate);
+                Index = new DateTimeIndex(Common.Enums.ChartType.MonthByWeek, minimumDate, maximumDate);
             else
             {
                 Index.Min = Summaries.Keys.Min();
@@ -152,7 +151,7 @@ namespace Gardavan.UI
                 {
                     StartDate = startDate.AddMonths(i),
                     EndDate = endDate.AddMonths(i),
-                    TimePeriod = Business.DataContracts.Enums.TimePeriod.Monthly,
+                    TimePeriod = Business.DataContracts.Enums.TimePeriod.Weekly,
                     RequestType = Business.DataContracts.Enums.RequestType.MonthlyCombined,
                     DeviceId = DeviceId
                 });

@@ -6,88 +6,8 @@ namespace Gardavan.UI.Properties {
     // class via un outil tel que ResGen ou Visual Studio.
     // Pour ajouter ou supprimer un membre, modifiez votre fichier .ResX, puis r?ex?cutez ResGen
     // avec l'option /str ou red?marrez Visual Studio.
-    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
-    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
-        
-        private static global::System.Resources.ResourceManager resourceMan;
-        
-        private static global::System.Globalization.CultureInfo resourceCulture;
-        
-        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources() {
-        }
-        
-        /// <summary>
-        ///   Retourne l'instance ResourceManager mise en cache utilis?e par cette classe.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
-            get {
-                if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Gardavan.UI.Properties.Resources", typeof(Resources).Assembly);
-                    resourceMan = temp;
-                }
-                return resourceMan;
-            }
-        }
-        
-        /// <summary>
-        ///   Remplace la propri?t? CurrentUICulture du thread actuel pour toutes
-        ///   les recherches de ressources via cette classe de ressource fortement typ?e.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
-        internal static string agreement {
-            get {
-                return ResourceManager.GetString("agreement", resourceCulture);
-            }
-        }
-        
-        internal static System.Drawing.Bitmap arrow_trend_down_green {
-            get {
-                object obj = ResourceManager.GetObject("arrow_trend_down_green", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap arrow_trend_down_red {
-            get {
-                object obj = ResourceManager.GetObject("arrow_trend_down_red", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap arrow_trend_up_green {
-            get {
-                object obj = ResourceManager.GetObject("arrow_trend_up_green", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap arrow_trend_up_red {
-            get {
-                object obj = ResourceManager.GetObject("arrow_trend_up_red", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap background_compliance {
-            get {
-                object obj = ResourceManager.GetObject("background_compliance", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
+    internal partial class Resources {
+
         internal static System.Drawing.Bitmap button_ahi_off {
             get {
                 object obj = ResourceManager.GetObject("button-ahi-off", resourceCulture);
@@ -412,77 +332,7 @@ namespace Gardavan.UI.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
-        
-        internal static System.Drawing.Bitmap calendar {
-            get {
-                object obj = ResourceManager.GetObject("calendar", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap calendar_placeholder_removeme {
-            get {
-                object obj = ResourceManager.GetObject("calendar_placeholder_removeme", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap calendar1 {
-            get {
-                object obj = ResourceManager.GetObject("calendar1", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap circles_number_1 {
-            get {
-                object obj = ResourceManager.GetObject("circles_number_1", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap circles_number_2 {
-            get {
-                object obj = ResourceManager.GetObject("circles_number_2", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap circles_number_3 {
-            get {
-                object obj = ResourceManager.GetObject("circles_number_3", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap graph_background {
-            get {
-                object obj = ResourceManager.GetObject("graph_background", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap graph_daily {
-            get {
-                object obj = ResourceManager.GetObject("graph_daily", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap graph_weekly {
-            get {
-                object obj = ResourceManager.GetObject("graph_weekly", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap green_circle {
-            get {
-                object obj = ResourceManager.GetObject("green_circle", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
+
         /// <summary>
         ///   Recherche une ressource localis?e de type System.Drawing.Bitmap.
         /// </summary>
@@ -492,63 +342,7 @@ namespace Gardavan.UI.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
-        
-        internal static System.Drawing.Icon ico_128 {
-            get {
-                object obj = ResourceManager.GetObject("ico_128", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Icon ico_16 {
-            get {
-                object obj = ResourceManager.GetObject("ico_16", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Icon ico_256 {
-            get {
-                object obj = ResourceManager.GetObject("ico_256", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Icon ico_48 {
-            get {
-                object obj = ResourceManager.GetObject("ico_48", resourceCulture);
-                return ((System.Drawing.Icon)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap indicator_checkbox_greenchecked {
-            get {
-                object obj = ResourceManager.GetObject("indicator_checkbox_greenchecked", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap indicator_checkcircle_greenchecked {
-            get {
-                object obj = ResourceManager.GetObject("indicator_checkcircle_greenchecked", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap indicator_checkcircle_redx {
-            get {
-                object obj = ResourceManager.GetObject("indicator_checkcircle_redx", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap red_circle {
-            get {
-                object obj = ResourceManager.GetObject("red_circle", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
+
         internal static System.Drawing.Bitmap sleep_end {
             get {
                 object obj = ResourceManager.GetObject("sleep_end", resourceCulture);
@@ -569,35 +363,14 @@ namespace Gardavan.UI.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
-        
-        internal static System.Drawing.Bitmap white_circle {
-            get {
-                object obj = ResourceManager.GetObject("white_circle", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap Z1_logo_01 {
-            get {
-                object obj = ResourceManager.GetObject("Z1_logo_01", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
+
         internal static System.Drawing.Bitmap z1_no_data_image {
             get {
                 object obj = ResourceManager.GetObject("z1_no_data_image", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
-        
-        internal static System.Drawing.Bitmap Z1_top_down_1000 {
-            get {
-                object obj = ResourceManager.GetObject("Z1_top_down_1000", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
+
         internal static System.Drawing.Bitmap Z1_top_down_1000___Black {
             get {
                 object obj = ResourceManager.GetObject("Z1-top-down-1000 - Black", resourceCulture);

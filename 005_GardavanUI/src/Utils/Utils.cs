@@ -9,7 +9,7 @@ namespace Gardavan.UI.Utils
         /// <summary>
         /// Runs the delegate on the control's thread; a null control is ignored.
         /// </summary>
-        public static void SafeInvoke(Control control, MethodInvoker methodInvoker)
+        public static void SafeInvoke(this Control control, MethodInvoker methodInvoker)
         {
             if (control == null)
                 return;

@@ -808,6 +808,7 @@ namespace Gardavan.Business
                 int thresIndex = (int)Math.Round(((double)thresHolds.Count) * 0.95) - 1;
                 // With no weekly values the list is empty and this throws, ending as SystemError.
                 response.EventSummary.PressureSum = thresHolds[(thresIndex < 0 ? 0 : thresIndex)];
+                response.EventSummary.PressureCount = 1;
                 response.EventSummary.Summaries = response.EventSummary.Summaries.OrderBy(s => s.SummaryDate).ToList();
                 response.Status = StatusType.Success;
             }
