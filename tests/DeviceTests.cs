@@ -68,6 +68,7 @@ namespace Gardavan.Tests
             Assert.Equal(StatusType.Success, last.Status);
             Assert.Equal("Z1A00042", last.DeviceSummary.DeviceInformation.SerialNumber);
             Assert.Equal(10.0, last.DeviceSummary.DeviceSettings.Pressure);
+            Assert.Equal(15.0, last.DeviceSummary.DeviceSettings.APAPMaxPressure);
         }
 
         [Fact]

@@ -174,8 +174,10 @@ namespace Gardavan.Business
                         // Convert.ToByte throws for a ramp time above 255, which the catch reports
                         // as SystemError.
                         deviceSummary.DeviceSettings.RampTime = Convert.ToByte(recipe.RampTime);
-                        deviceSummary.DeviceSettings.APAPMaxPressure = recipe.APAPMaxPressure;
-                        deviceSummary.DeviceSettings.APAPMinPressure = recipe.APAPMinPressure;
+                        // The APAP pressures are stored with the device settings, not with the recipe.
+                        var settings = z1Db.GetDeviceSettings(device.DeviceId);
+                        deviceSummary.DeviceSettings.APAPMaxPressure = settings.APAPMaxPressure ?? recipe.APAPMaxPressure;
+                        deviceSummary.DeviceSettings.APAPMinPressure = settings.APAPMinPressure ?? recipe.APAPMinPressure;
                         deviceSummary.DeviceSettings.TreatmentMode = recipe.TreatmentMode;
                         deviceSummary.DeviceSettings.BreatheMode = recipe.BreatheMode;
                     }
