@@ -11,8 +11,8 @@ using static Gardavan.Common.Enums;
 namespace Gardavan.Tests
 {
     /// <summary>
-    /// The four charts of the main window over four stored nights: 4, 5 and 6 March 2024 and 11
-    /// March 2024, each treated 7 h 45 min with one leak, three apneas and two hypopneas.
+    /// The four charts of the main window over five stored nights: 15 January 2024, 4, 5 and 6
+    /// March 2024 and 11 March 2024, each treated 7 h 45 min with one leak, three apneas and two hypopneas.
     /// </summary>
     public class ChartTests : IDisposable
     {
@@ -22,7 +22,7 @@ namespace Gardavan.Tests
         public ChartTests()
         {
             App.Accept();
-            App.StoreNights("charts.db", 21, new DateTime(2024, 3, 4, 22, 0, 0), new DateTime(2024, 3, 5, 22, 0, 0), new DateTime(2024, 3, 6, 22, 0, 0), new DateTime(2024, 3, 11, 22, 0, 0));
+            App.StoreNights("charts.db", 21, new DateTime(2024, 1, 15, 22, 0, 0), new DateTime(2024, 3, 4, 22, 0, 0), new DateTime(2024, 3, 5, 22, 0, 0), new DateTime(2024, 3, 6, 22, 0, 0), new DateTime(2024, 3, 11, 22, 0, 0));
             window = App.MainWindow("charts.db", 21);
             window.Show();
         }
@@ -76,6 +76,13 @@ namespace Gardavan.Tests
             Assert.True(win.Controls.Find("btnNext", true)[0].Enabled);
             Assert.False(win.Graph.Visible);
             Assert.True(win.Controls.Find("pnlChartTypeButtons", true)[0].Visible);
+
+            // Stepping back past the loaded days loads the month before and then shows the day.
+            day.Index.Index = new DateTime(2024, 2, 8, 12, 0, 0);
+            ((CustomButton)win.Controls.Find("btnPrev", true)[0]).PerformClick();
+            for (int i = 0; i < 100 && !win.lblChartTitle.Text.Contains("02/07/2024"); i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            Assert.Contains("02/07/2024", win.lblChartTitle.Text);
+            Assert.True(day.Summaries.ContainsKey(new DateTime(2024, 1, 15, 12, 0, 0)));
         }
 
         [Fact]

@@ -444,6 +444,11 @@ namespace Gardavan.UI {
             work.DoWork += (sender, eventArgs) => {
                 AddSummaries(target);
             };
+            // A chart on screen is redrawn with what was loaded; one preloaded for another chart
+            // stays hidden.
+            work.RunWorkerCompleted += (sender, eventArgs) => {
+                if (Chart.Visible) ShowChart();
+            };
             work.RunWorkerAsync();
         }
 
