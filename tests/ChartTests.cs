@@ -110,6 +110,7 @@ namespace Gardavan.Tests
             Assert.Equal(new DateTime(2024, 3, 1, 12, 0, 0), month.Index.Index);
             Assert.Equal("3/3-3/9", win.Graph.GraphPane.XAxis.Scale.TextLabels[1]);
             Assert.Contains("31h 0m", SummaryText());
+            Assert.Contains("Pressure (P95)|11 cmH2O", SummaryText());
 
             ClickBar(month, win, 1);
             Assert.Equal(new DateTime(2024, 3, 3, 12, 0, 0), App.Chart<WeekChart>().Index.Index);

@@ -62,6 +62,22 @@ namespace Gardavan.Tests
         }
 
         [Fact]
+        public void ANightWithoutPressureReadingsIsStillSummarized()
+        {
+            var log = new Z1Database();
+            Night.Add(log, DatabaseRecordType.START_TREATMENT, Evening, null);
+            Night.Add(log, DatabaseRecordType.APNEA, Evening.AddHours(1), 1);
+            Night.Add(log, DatabaseRecordType.STOP_TREATMENT, Evening.AddHours(3), null);
+
+            var night = Assert.Single(Nights(log, "rules-nopressure.db", 4));
+
+            Assert.Equal(TimeSpan.FromHours(3), night.TreatmentTime);
+            Assert.Equal(1, night.ApneaCount);
+            Assert.Equal(18, night.Summaries.Count);
+            Assert.Equal(0, night.PressureSum);
+        }
+
+        [Fact]
         public void TheGapOptionClosesTreatmentAfter75MinutesWithoutEvents()
         {
             DatabaseEngine.SetDatabaseFileName("rules-gap.db");
