@@ -34,9 +34,9 @@ namespace Gardavan.Tests
             return this;
         }
 
-        public string Save(string path = null)
+        public string Save()
         {
-            path = path ?? Path.GetTempFileName();
+            var path = Path.GetTempFileName();
             using (var stream = File.Create(path))
                 foreach (var record in Records) stream.Write(record, 0, record.Length);
             return path;

@@ -20,17 +20,12 @@ namespace Gardavan.Tests
         public ShareAndReportTests()
         {
             App.Accept();
-            DatabaseCommunicationFor("share.db");
+            Business.DatabaseEngine.SetDatabaseFileName("share.db");
             var facade = new Z1DatabaseFacade();
             int deviceId = facade.AddDeviceInfo(new Device { SerialNumber = "Z1R1", ModelName = "Z1-APAP", Firmware = "V 3.1.4.0" });
             facade.InsertDeviceSettings(deviceId, new DeviceSettings { APAPMinPressure = 6, APAPMaxPressure = 15, RampTime = 20, StartPressure = 4, ZBreath = 2 });
             App.StoreNights("share.db", deviceId, new DateTime(2024, 3, 4, 22, 0, 0), new DateTime(2024, 3, 5, 22, 0, 0), new DateTime(2024, 3, 6, 22, 0, 0), new DateTime(2024, 3, 11, 22, 0, 0));
             window = App.MainWindow("share.db", deviceId);
-        }
-
-        static void DatabaseCommunicationFor(string database)
-        {
-            Business.DatabaseEngine.SetDatabaseFileName(database);
         }
 
         public void Dispose()
