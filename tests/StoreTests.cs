@@ -13,7 +13,7 @@ namespace Gardavan.Tests
     public class StoreTests
     {
         [Fact]
-        public void LogFileImportStoresItsTimedEvents()
+        public void LogFileImportStoresItsTimedEventsUnderTheDevice()
         {
             DatabaseEngine.SetDatabaseFileName("store-file.db");
             var night = new DateTime(2024, 3, 4, 22, 0, 0);
@@ -23,9 +23,10 @@ namespace Gardavan.Tests
                 .Add(DatabaseRecordType.STAT_VOLTAGE, night.AddHours(2))
                 .Add(DatabaseRecordType.STOP_TREATMENT, night.AddHours(8)).Save();
 
-            var response = new DatabaseEngine().SynchFile(new FileSyncRequest { File = file });
+            var response = new DatabaseEngine().SynchFile(new FileSyncRequest { File = file, DeviceId = 6 });
 
             Assert.Equal(StatusType.Success, response.Status);
+            Assert.Equal(3, new Z1DatabaseFacade().GetTreatmentEvents(DateTime.MinValue, DateTime.MaxValue, 6).Count);
             Assert.Equal(new[] { 10, 29, 11 },
                 response.Events.Select(e => (int)e.EventType));
             Assert.Equal(night.AddHours(1), response.Events[1].EventDateTime);

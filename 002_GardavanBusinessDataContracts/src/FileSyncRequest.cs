@@ -6,5 +6,10 @@ namespace Gardavan.Business.DataContracts
     public class FileSyncRequest
     {
         public string File { get; set; }
+
+        /// <summary>
+        /// The device whose log the file holds; its events are stored under it.
+        /// </summary>
+        public int DeviceId { get; set; }
     }
 }

@@ -115,9 +115,15 @@ namespace Gardavan.UI
         {
             var open = new OpenFileDialog();
             if (open.ShowDialog(this) != DialogResult.OK) return;
-            var response = new DatabaseEngine().SynchFile(new FileSyncRequest { File = open.FileName });
+            var response = new DatabaseEngine().SynchFile(new FileSyncRequest { File = open.FileName, DeviceId = ChartBase.DeviceId });
+            if (response.Status == StatusType.Success)
+            {
+                var events = new EventEngine();
+                events.CalculateEventTreatmentTimeLeakTimeOnlyToDatabase(ChartBase.DeviceId);
+                events.GenerateSummaries(new GenerateSummaryRequest { Events = response.Events }, ChartBase.DeviceId);
+            }
             ChartBase.RefreshCharts();
-            Report(response.Status == StatusType.Success, String.Format(Resources.dialog_import_file_success, response.Events.Count), Resources.dialog_import_file_error);
+            Report(response.Status == StatusType.Success, String.Format(Resources.dialog_import_file_success, response.Events?.Count), Resources.dialog_import_file_error);
         }
     }
 }

@@ -58,8 +58,8 @@ namespace Gardavan.Business
             // rather than merges.
             z1Db.RemoveEventsRecords();
 
-            // The -1 passes no real device id, since a file sync is not tied to a connected unit.
-            response.Events = z1Db.AddRecords(z1DB, -1);
+            // The events are stored under the request's device, so its charts and summaries read them.
+            response.Events = z1Db.AddRecords(z1DB, request.DeviceId);
 
             response.Status = StatusType.Success;
 
