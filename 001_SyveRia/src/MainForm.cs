@@ -1,9 +1,5 @@
-using System;
 using System.Drawing;
 using System.Windows.Forms;
-using Gardavan.Business;
-using Gardavan.Business.DataContracts;
-using Gardavan.Common;
 using Gardavan.UI;
 
 namespace SyveRia
@@ -32,20 +28,12 @@ namespace SyveRia
             pnlContent.Controls.Add(new SettingsPanel { Dock = DockStyle.Fill, Visible = false });
             pnlContent.Controls.Add(new SharingPanel { Dock = DockStyle.Fill, Visible = false });
 
-            // The stored summaries' range, pinned to noon as the charts key their data; with no
-            // summaries the charts start empty.
-            var engine = new EventEngine();
-            DateTime? oldest = engine.GetOldestSummary(new Request(), ChartBase.DeviceId).StartDateTime.SetTime(12, 0, 0);
-            DateTime? newest = engine.GetNewestSummary(new Request(), ChartBase.DeviceId).StartDateTime.AddDays(1).SetTime(12, 0, 0);
-            if (oldest == DateTime.MinValue.SetTime(12, 0, 0))
-            {
-                oldest = newest = null;
-            }
-            var day = new DayChart(this, Config.DayConfig, charts[0], oldest, newest);
-            var week = new WeekChart(this, day, Config.WeekConfig, charts[1], oldest, newest);
-            new MonthChart(this, day, week, Config.MonthConfig, charts[2], oldest, newest);
-            new UsageChart(this, day, Config.UsageConfig, charts[3], oldest, newest);
-            ChartBase.RefreshPressureLowAndHightThreshold();
+            // The charts are made empty, then loaded with the stored summaries' range.
+            var day = new DayChart(this, Config.DayConfig, charts[0], null, null);
+            var week = new WeekChart(this, day, Config.WeekConfig, charts[1], null, null);
+            new MonthChart(this, day, week, Config.MonthConfig, charts[2], null, null);
+            new UsageChart(this, day, Config.UsageConfig, charts[3], null, null);
+            ChartBase.RefreshCharts();
             day.ShowChart();
         }
     }
