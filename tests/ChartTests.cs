@@ -95,6 +95,7 @@ namespace Gardavan.Tests
 
             Assert.Equal(7, Bars(win).Length);
             Assert.Contains("23h 15m", SummaryText());
+            Assert.Contains("Pressure (average)|10.1 cmH2O", SummaryText());
 
             ClickBar(week, win, 2);
             Assert.Equal(new DateTime(2024, 3, 5, 12, 0, 0), App.Chart<DayChart>().Index.Index);

@@ -42,7 +42,10 @@ namespace Gardavan.UI
         public void PopulateSummary(EventSummary summary, bool usage)
         {
             title.Text = summary.Title;
-            var pressures = summary.Summaries.Where(s => s.PressureSum > 0 && s.PressureCount > 0).Select(s => s.PressureSum.Value / s.PressureCount.Value).ToList();
+            // A week's or month's sub-summaries hold percentiles; the average takes the ten-minute rows beneath them.
+            var tenMinuteRows = summary.Summaries;
+            while (tenMinuteRows.Any(s => s.Summaries.Count > 0)) tenMinuteRows = tenMinuteRows.SelectMany(s => s.Summaries).ToList();
+            var pressures = tenMinuteRows.Where(s => s.PressureSum > 0 && s.PressureCount > 0).Select(s => s.PressureSum.Value / s.PressureCount.Value).ToList();
             Show(Resources.panel_summary_treatment_time, HelperMethods.FormatTreatmentTime(summary.TreatmentTime));
             Show(Resources.panel_summary_events_summary, summary.EventCount.ToString(), !usage);
             Show(Resources.panel_summary_apneas_ans_hypopneas, (summary.ApneaCount + summary.HypopneaCount).ToString(), !usage);
