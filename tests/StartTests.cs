@@ -41,7 +41,7 @@ namespace Gardavan.Tests
         [Fact]
         public void SavedUserSettingsChangeWhatTheChartsUse()
         {
-            App.FreshSettings();
+            var userConfig = App.FreshSettings();
             bool started;
             App.Initialize("btnAccept", out started);
             Assert.Equal(ChartViewType.Ahi, SettingsFile.DayConfig.CurrentChartType);
@@ -49,6 +49,7 @@ namespace Gardavan.Tests
             SettingsFile.SaveSetting("Day.HighThreshold.All", 33);
             SettingsFile.SaveSetting("showExtraStats", false);
             SettingsFile.SaveSetting("highEventsDarkColor", "1, 2, 3");
+            File.WriteAllText(userConfig, File.ReadAllText(userConfig).Replace("<appSettings>", "<appSettings><clear />"));
             App.Initialize("btnDecline", out started);
 
             Assert.True(started);
@@ -57,6 +58,17 @@ namespace Gardavan.Tests
             Assert.Equal(ChartViewType.Pressure, SettingsFile.DayConfig.CurrentChartType);
             Assert.Equal(Color.FromArgb(1, 2, 3), SettingsFile.DayConfig.HighDarkColor);
             Assert.Equal(ChartViewType.Pressure, SettingsFile.ReportPressureConfig.CurrentChartType);
+        }
+
+        [Fact]
+        public void AnUnreadableSettingsCopyStillStartsThroughTheLegalTerms()
+        {
+            File.WriteAllText(App.FreshSettings(), "<configuration><appSettings>");
+            bool started;
+
+            Assert.True(App.Initialize("btnAccept", out started));
+
+            Assert.True(started);
         }
 
         [Fact]

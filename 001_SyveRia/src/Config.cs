@@ -280,6 +280,7 @@ namespace SyveRia
                     }
                     catch (Exception e)
                     {
+                        streamReaderConfig.Close();
                         MessageBox.Show("A fatal error has occurred upon loading the Data Viewer.");
                         // The rethrow is caught by the outer catch below, so after the message the
                         // method still returns false and Initialize shows the dialog.
@@ -337,11 +338,15 @@ namespace SyveRia
             }
 
             // The raw appSettings XML is walked directly. Attributes are taken by position, so
-            // each element must list its key before its value.
+            // each element must list its key before its value. A copy that could not be read
+            // leaves the document empty and no settings are added.
+            if (xml.DocumentElement == null)
+                return;
             foreach (XmlNode node in xml.ChildNodes[0])
             {
-                // Comments carry no attributes and would fail the indexing below.
-                if (node.NodeType == XmlNodeType.Comment)
+                // Comments, and clear or remove elements, carry fewer than two attributes and
+                // would fail the indexing below.
+                if (node.NodeType == XmlNodeType.Comment || node.Attributes.Count < 2)
                     continue;
 
                 // NameValueCollection.Add keeps duplicate keys, and Get joins their values with
@@ -573,10 +578,13 @@ namespace SyveRia
         /// <summary>
         /// Writes only to the user.config copy; the static fields and userSettings keep their old
         /// values until the next load. Returns false and writes nothing for types other than
-        /// string, int, double and bool. A null value throws at GetType.
+        /// string, int, double and bool, or when the copy could not be opened. A null value throws
+        /// at GetType.
         /// </summary>
         public static bool SaveSetting(string setting, object value)
         {
+            if (config == null)
+                return false;
             if (value.GetType() == typeof(string))
             {
                 // Removing first makes the new value replace the old one instead of being stored
