@@ -88,10 +88,12 @@ namespace Gardavan.Tests
         public void SyncUploadsTheLogAndItsNightsCanBeReadBack()
         {
             var engine = Attach("device-sync.db");
-            engine.GetDeviceSummary(new DeviceSummaryRequest());
             int progress = 0;
             var worker = new BackgroundWorker { WorkerReportsProgress = true };
             worker.ProgressChanged += (sender, e) => progress = Math.Max(progress, e.ProgressPercentage);
+            // A unit that is not stored yet is not synced.
+            Assert.Equal(StatusType.SystemError, engine.SynchDevice(worker, new DeviceSynchRequest { Device = engine.GetDevice(), StartDateTime = DateTime.MinValue }).Status);
+            engine.GetDeviceSummary(new DeviceSummaryRequest());
 
             var response = engine.SynchDevice(worker, new DeviceSynchRequest { Device = engine.GetDevice(), StartDateTime = DateTime.MinValue });
 

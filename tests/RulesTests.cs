@@ -62,6 +62,21 @@ namespace Gardavan.Tests
         }
 
         [Fact]
+        public void ANightSyncedInTwoPartsIsSummarizedWhole()
+        {
+            var first = Treatment(Evening, Evening.AddHours(3));
+            Night.Add(first, DatabaseRecordType.APNEA, Evening.AddHours(1), 1);
+            var second = Treatment(Evening.AddHours(3.5), Evening.AddHours(8));
+            Night.Add(second, DatabaseRecordType.APNEA, Evening.AddHours(5), 1);
+
+            Nights(first, "rules-twice.db", 5);
+            var night = Assert.Single(Nights(second, "rules-twice.db", 5));
+
+            Assert.Equal(2, night.ApneaCount);
+            Assert.Equal(TimeSpan.FromHours(7.5), night.TreatmentTime);
+        }
+
+        [Fact]
         public void ANightWithoutPressureReadingsIsStillSummarized()
         {
             var log = new Z1Database();

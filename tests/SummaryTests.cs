@@ -69,6 +69,29 @@ namespace Gardavan.Tests
             var month = Read(Gardavan.Business.DataContracts.Enums.TimePeriod.Weekly, new DateTime(2024, 3, 1, 12, 0, 0), new DateTime(2024, 4, 1, 12, 0, 0), 4);
             Assert.Equal(5, month.ApneaCount + month.HypopneaCount);
             Assert.Equal(new TimeSpan(7, 45, 0), month.TreatmentTime);
+            // The first week of a range counts for the percentile too.
+            Assert.Equal(11.0, Read(Gardavan.Business.DataContracts.Enums.TimePeriod.Weekly, Noon.AddDays(-1), Noon.AddDays(20), 4).PressureSum);
+
+            // Summaries of a device with no stored events fail instead of reporting success.
+            Assert.Equal(StatusType.SystemError, engine.GenerateSummaries(new GenerateSummaryRequest { Events = events }, 99).Status);
+        }
+
+        [Fact]
+        public void SummariesPassTheContractSerializer()
+        {
+            var summary = new EventSummary { Title = "Night", ApneaCount = 3, TreatmentTime = TimeSpan.FromHours(2) };
+            summary.Summaries.Add(new EventSummary { HypopneaCount = 1 });
+            var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(EventSummaryResponse));
+            var stream = new MemoryStream();
+
+            serializer.WriteObject(stream, new EventSummaryResponse { EventSummary = summary });
+            stream.Position = 0;
+            var back = ((EventSummaryResponse)serializer.ReadObject(stream)).EventSummary;
+
+            Assert.Equal("Night", back.Title);
+            Assert.Equal(1.5, back.Ahi);
+            Assert.Equal(1, Assert.Single(back.Summaries).HypopneaCount);
+            new System.Runtime.Serialization.DataContractSerializer(typeof(EventData)).WriteObject(new MemoryStream(), new EventData { Apneas = 1 });
         }
 
         [Fact]

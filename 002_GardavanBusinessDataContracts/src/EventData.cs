@@ -61,6 +61,8 @@ namespace Gardavan.Business.DataContracts
                     return 0f;
                 }
             }
+            // Derived, so a value read back by the contract serializer is dropped.
+            private set { }
         }
 
         [DataMember]

@@ -27,13 +27,13 @@ namespace Gardavan.Business.DataContracts
         }
 
         /// <summary>
-        /// Orders by start, and an item without a start sorts first; if both lack a start, 1 is
-        /// returned.
+        /// Orders by start, and an item without a start sorts first; two without a start are
+        /// equal.
         /// </summary>
         int IComparable<EventStartStop>.CompareTo(EventStartStop other)
         {
             if (!other.StartDate.HasValue)
-                return 1;
+                return this.StartDate.HasValue ? 1 : 0;
             if (!this.StartDate.HasValue)
                 return -1;
 

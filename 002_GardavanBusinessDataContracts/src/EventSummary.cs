@@ -66,6 +66,8 @@ namespace Gardavan.Business.DataContracts
                     return ((double)(this.Summaries.Where(s => s.TotalTreatmentTime.Hours >= Gardavan.Common.Config.ComplianceThreshold).Count()) / DateTime.DaysInMonth(this.SummaryDate.Year, this.SummaryDate.Month));
                 }
             }
+            // The derived members take no value from the contract serializer.
+            private set { }
         }
 
         [DataMember]
@@ -83,6 +85,7 @@ namespace Gardavan.Business.DataContracts
                     return this.Summaries.Where(s => s.TotalTreatmentTime.Hours >= Gardavan.Common.Config.ComplianceThreshold).Count();
                 }
             }
+            private set { }
         }
 
         [DataMember]
@@ -113,6 +116,7 @@ namespace Gardavan.Business.DataContracts
                     return Math.Round((ApneaCount + HypopneaCount) / TreatmentTime.TotalHours, 2);
                 }
             }
+            private set { }
         }
 
         /// <summary>
@@ -128,6 +132,7 @@ namespace Gardavan.Business.DataContracts
                     eventCount += this.PressureCount.Value;
                 return eventCount;
             }
+            private set { }
         }
         public EventSummary()
         {
@@ -178,6 +183,7 @@ namespace Gardavan.Business.DataContracts
             this.TotalTreatmentTime = summary.TotalTreatmentTime;
             this.PressureSum = summary.PressureSum;
             this.PressureCount = summary.PressureCount;
+            this.Title = summary.Title;
         }
 
         /// <summary>

@@ -120,7 +120,7 @@ namespace Gardavan.UI
             {
                 var events = new EventEngine();
                 events.CalculateEventTreatmentTimeLeakTimeOnlyToDatabase(ChartBase.DeviceId);
-                events.GenerateSummaries(new GenerateSummaryRequest { Events = response.Events }, ChartBase.DeviceId);
+                response.Status = events.GenerateSummaries(new GenerateSummaryRequest { Events = response.Events }, ChartBase.DeviceId).Status;
             }
             ChartBase.RefreshCharts();
             Report(response.Status == StatusType.Success, String.Format(Resources.dialog_import_file_success, response.Events?.Count), Resources.dialog_import_file_error);

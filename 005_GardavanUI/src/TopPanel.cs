@@ -115,7 +115,9 @@ namespace Gardavan.UI
                     var events = new EventEngine();
                     events.CalculateEventTreatmentTimeLeakTimeOnlyToDatabase(device.DeviceId);
                     worker.ReportProgress(90);
-                    events.GenerateSummaries(new GenerateSummaryRequest { Events = response.Events }, device.DeviceId);
+                    var generated = events.GenerateSummaries(new GenerateSummaryRequest { Events = response.Events }, device.DeviceId);
+                    response.Status = generated.Status;
+                    response.StatusMessage = generated.StatusMessage;
                     worker.ReportProgress(100);
                 }
                 e.Result = response;

@@ -229,9 +229,9 @@ namespace Gardavan.Business
             try
             {
                 var device = z1Db.GetDeviceInfo(request.Device.GetDeviceId());
-                // If no stored device matches, nothing is written and the status stays at its
-                // default.
-                if (device != null)
+                // If no stored device matches, the lookup gives a device with id 0; then nothing
+                // is written and the status stays at its default.
+                if (device != null && device.DeviceId > 0)
                 {
                     // Old event records are cleared first so the unit's records replace them.
                     z1Db.RemoveEventsRecords();

@@ -610,14 +610,10 @@ namespace Gardavan.Business
                             response.EventSummary.PressureSum = 0;
                             response.EventSummary.PressureCount = 0;
                         }
-                        else
-                        {
-                            // The first hourly summary with pressure only sets up the sums at 0.
-                            // Its own value never goes into thresHolds, so it is left out of the
-                            // percentile.
-                            thresHolds.Add((double)summary.PressureSum / (double)summary.PressureCount);
-                            response.EventSummary.PressureCount += (Int32)summary.PressureCount;
-                        }
+                        // The first hourly summary with pressure sets up the sums at 0, and its
+                        // own value goes into thresHolds like every other one.
+                        thresHolds.Add((double)summary.PressureSum / (double)summary.PressureCount);
+                        response.EventSummary.PressureCount += (Int32)summary.PressureCount;
                     }
                     response.EventSummary.Summaries.Add(new EventSummary(summary));
                 }
@@ -702,8 +698,8 @@ namespace Gardavan.Business
                             return 1;
                         });
 
-                    // A null PressureSum in a sub-summary makes this cast throw.
-                    thresHolds.AddRange(sum.Summaries.Select(s => { return (Double)s.PressureSum; }).ToList());
+                    // A sub-summary without a PressureSum has no value for the percentile.
+                    thresHolds.AddRange(sum.Summaries.Where(s => s.PressureSum.HasValue).Select(s => { return (Double)s.PressureSum; }).ToList());
 
                     int thresIndex = (int)Math.Round(((double)sum.Summaries.Count) * 0.95) - 1;
 
@@ -790,14 +786,11 @@ namespace Gardavan.Business
                             response.EventSummary.PressureSum = 0;
                             response.EventSummary.PressureCount = 0;
                         }
-                        else
-                        {
-                            // Weeks with a zero percentile are left out, and so is the first week
-                            // with pressure, because it only sets up the sums.
-                            if (summary.PressureSum != 0)
-                                thresHolds.Add((Double)summary.PressureSum);
-                            response.EventSummary.PressureCount += (Int32)summary.PressureCount;
-                        }
+                        // Weeks with a zero percentile are left out; the first week with
+                        // pressure sets up the sums and counts like the others.
+                        if (summary.PressureSum != 0)
+                            thresHolds.Add((Double)summary.PressureSum);
+                        response.EventSummary.PressureCount += (Int32)summary.PressureCount;
                     }
                     response.EventSummary.LeakTime += summary.LeakTime;
                     response.EventSummary.TreatmentTime += summary.TreatmentTime;
@@ -1018,8 +1011,9 @@ namespace Gardavan.Business
             request.Events = newevents;
             DateTime? lastSummaryDate = GetNewestSummary(new Request(), deviceId).StartDateTime;
             DateTime? firstSummaryDate = GetOldestSummary(new Request(), deviceId).StartDateTime;
-            // Events from earlier in the last summarized day also need that day's stored treatment
-            // events. Otherwise the rebuilt daily summary would cover only part of the day.
+            // Events that fall in the last summarized day also need that day's stored treatment
+            // events. Otherwise the rebuilt daily summary would cover only part of the day. The
+            // date becomes the noon that ends that day.
             if (lastSummaryDate != null && lastSummaryDate.Value != DateTime.MinValue)
             {
                 newevents = request.Events.Where(ev => ev.EventDateTime > ((DateTime)lastSummaryDate))
@@ -1028,7 +1022,7 @@ namespace Gardavan.Business
                 {
                     lastSummaryDate = lastSummaryDate.Value.AddDays(-1);
                 }
-                lastSummaryDate = new DateTime(lastSummaryDate.Value.Year, lastSummaryDate.Value.Month, lastSummaryDate.Value.Day, 12, 0, 0);
+                lastSummaryDate = new DateTime(lastSummaryDate.Value.Year, lastSummaryDate.Value.Month, lastSummaryDate.Value.Day, 12, 0, 0).AddDays(1);
                 if (newevents.Where(ev => ev.EventDateTime <= lastSummaryDate).ToList().Count > 0)
                 {
                     List<Event> olderevents = new Z1DatabaseFacade().GetTreatmentEvents(lastSummaryDate.Value.AddDays(-1), lastSummaryDate.Value, deviceId);
@@ -1047,9 +1041,8 @@ namespace Gardavan.Business
                 firstSummaryDate = new DateTime(firstSummaryDate.Value.Year, firstSummaryDate.Value.Month, firstSummaryDate.Value.Day, 12, 0, 0);
                 if (newevents.Where(ev => ev.EventDateTime >= firstSummaryDate).ToList().Count > 0)
                 {
-                    // This branch fetches around lastSummaryDate, not firstSummaryDate. If
-                    // lastSummaryDate is null here, .Value throws outside the try.
-                    List<Event> olderevents = new Z1DatabaseFacade().GetTreatmentEvents(lastSummaryDate.Value.AddDays(-1), lastSummaryDate.Value, deviceId);
+                    // The stored events of the first summarized day are added.
+                    List<Event> olderevents = new Z1DatabaseFacade().GetTreatmentEvents(firstSummaryDate.Value, firstSummaryDate.Value.AddDays(1), deviceId);
                     request.Events.AddRange(olderevents);
                 }
             }
@@ -1065,21 +1058,26 @@ namespace Gardavan.Business
                     DateTime eTime = request.Events.Max(ev => ev.EventDateTime).Value;
                     EventTreatmentStartStopRequest requestTreatmentStartStop = new EventTreatmentStartStopRequest(fTime, eTime, deviceId);
                     EventTreatmentStartStopResponse responseTreatmentStartStop = GetEventTreatmentStartStop(requestTreatmentStartStop);
+                    // A failed step ends the method with SystemError and its message.
+                    if (responseTreatmentStartStop.Status != StatusType.Success) throw new Exception(responseTreatmentStartStop.StatusMessage);
                     request.TreatmentStartStops = responseTreatmentStartStop.EventTreatmentStartStops;
 
                     EventLeakStartStopRequest requestLeakStartStop = new EventLeakStartStopRequest(fTime, eTime, deviceId);
                     EventLeakStartStopResponse responseLeakStartStop = GetEventLeakStartStop(requestLeakStartStop);
+                    if (responseLeakStartStop.Status != StatusType.Success) throw new Exception(responseLeakStartStop.StatusMessage);
                     request.LeakStartStops = responseLeakStartStop.EventLeakStartStops;
                     DatabaseEngine database = new DatabaseEngine();
 
                     // Daily summaries are saved before the ten-minute ones. A failure in the daily
                     // pass stops the ten-minute pass.
                     GenerateSummaryResponse dailySummariesResponse = GenerateDailySummaries(request, deviceId);
+                    if (dailySummariesResponse.Status != StatusType.Success) throw new Exception(dailySummariesResponse.StatusMessage);
                     SaveSummariesRequest dailySummariesSaveRequest = new SaveSummariesRequest();
                     dailySummariesSaveRequest.Summaries = dailySummariesResponse.Summaries;
                     database.SaveDailySummaries(dailySummariesSaveRequest, deviceId);
 
                     GenerateSummaryResponse halfHourlySummariesResponse = GenerateHalfHourlySummaries(request, deviceId);
+                    if (halfHourlySummariesResponse.Status != StatusType.Success) throw new Exception(halfHourlySummariesResponse.StatusMessage);
                     SaveSummariesRequest halfHourlySummariesSaveRequest = new SaveSummariesRequest();
                     halfHourlySummariesSaveRequest.Summaries = halfHourlySummariesResponse.Summaries;
                     database.SaveHalfHourlySummaries(halfHourlySummariesSaveRequest, deviceId);
