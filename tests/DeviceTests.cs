@@ -166,6 +166,7 @@ namespace Gardavan.Tests
             Assert.True(WaitFor(() => found == true && usb.IsConnected()));
 
             usb.Disconnect();
+            Thread.Sleep(600);
             Assert.False(usb.IsConnected());
         }
 

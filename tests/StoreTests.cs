@@ -33,6 +33,22 @@ namespace Gardavan.Tests
         }
 
         [Fact]
+        public void ANightSavedWithoutPressureReadsBackWithoutIt()
+        {
+            DatabaseEngine.SetDatabaseFileName("store-nopressure.db");
+            var noon = new DateTime(2024, 3, 4, 12, 0, 0);
+            var night = new EventSummary { SummaryDate = noon, StartTime = noon.AddHours(10), EndTime = noon.AddHours(18), TreatmentTime = TimeSpan.FromHours(8) };
+            var request = new SaveSummariesRequest { Summaries = new System.Collections.Generic.List<EventSummary> { night } };
+            new DatabaseEngine().SaveDailySummaries(request, 7);
+            new DatabaseEngine().SaveHalfHourlySummaries(request, 7);
+
+            var read = new EventEngine().GetEventSummary(new EventSummaryRequest { TimePeriod = Gardavan.Business.DataContracts.Enums.TimePeriod.Daily, StartDate = noon, EndDate = noon.AddDays(1), DeviceId = 7 });
+
+            Assert.Equal(TimeSpan.FromHours(8), Assert.Single(read.EventSummary.Summaries).TreatmentTime);
+            Assert.True(new Z1DatabaseFacade().MissingPressureInDatabase(7));
+        }
+
+        [Fact]
         public void EmptyLogFileIsRefused()
         {
             DatabaseEngine.SetDatabaseFileName("store-empty.db");

@@ -68,10 +68,13 @@ namespace Gardavan.Data
             }
             catch (Exception)
             {
-                // Any failure above, including one from the version check, makes a new empty
-                // database at the same path. If the path was never set, CreateDatabase returns
-                // false and nothing is created.
-                CreateDatabase();
+                // A failure above makes a new empty database only where none exists yet; an
+                // existing one, for example locked or failing its version check, is kept. If the
+                // path was never set, CreateDatabase returns false and nothing is created.
+                if (!File.Exists(sqlDatabasePath))
+                {
+                    CreateDatabase();
+                }
             }
         }
         #endregion
@@ -209,14 +212,14 @@ namespace Gardavan.Data
             command.CommandText = "SELECT * FROM Device";
 
             // With no serial number every device is read. Each row overwrites the same object, so
-            // with DESC order the least recently updated device is returned.
+            // with ASC order the most recently updated device is returned.
             if(!string.IsNullOrEmpty(serialNumber))
             { 
                 command.CommandText += " WHERE SerialNumber = @serialNumber ";
                 command.Parameters.Add(new SQLiteParameter("@serialNumber", serialNumber.Trim()));
             }
 
-            command.CommandText += " ORDER BY DATETIME(LastUpdatedOn) DESC";
+            command.CommandText += " ORDER BY DATETIME(LastUpdatedOn) ASC";
 
             // If no row is found, a Device with default values is returned.
             Device device = new Device();
@@ -466,6 +469,7 @@ namespace Gardavan.Data
             ExcuteCommandAndIgnoreExceptions(command, "DELETE FROM [EventSummaryDaily] WHERE DeviceId ='" + deviceId.ToString() + "'");
             ExcuteCommandAndIgnoreExceptions(command, "DELETE FROM [EventSummaryHalfHour] WHERE DeviceId ='" + deviceId.ToString() + "'");
             ExcuteCommandAndIgnoreExceptions(command, "DELETE FROM [EventsLeakStartStop] WHERE DeviceId ='" + deviceId.ToString() + "'");
+            ExcuteCommandAndIgnoreExceptions(command, "DELETE FROM [EventsTreatmentStartStop] WHERE DeviceId ='" + deviceId.ToString() + "'");
             ExcuteCommandAndIgnoreExceptions(command, "DELETE FROM [Recipe] WHERE DeviceId ='" + deviceId.ToString() + "'");
             ExcuteCommandAndIgnoreExceptions(command, "DELETE FROM [PatientDevice] WHERE DeviceId ='" + deviceId.ToString() + "'");
 
@@ -723,9 +727,18 @@ namespace Gardavan.Data
                 command.Transaction = transaction;
 
                 // The batch must hold at least one START_TREATMENT with a time and at least one
-                // timed event, or First()/Last() throws. The Sync row spans from that first start
-                // to the last timed event.
-                syncId = AddSyncRecord(deviceId, events.Where(e => e.EventDateTime != null && e.EventType == DatabaseRecordType.START_TREATMENT).First(), events.Where(e => e.EventDateTime != null).Last());
+                // timed event, or First()/Last() throws, after releasing the transaction and the
+                // connection. The Sync row spans from that first start to the last timed event.
+                try
+                {
+                    syncId = AddSyncRecord(deviceId, events.Where(e => e.EventDateTime != null && e.EventType == DatabaseRecordType.START_TREATMENT).First(), events.Where(e => e.EventDateTime != null).Last());
+                }
+                catch (InvalidOperationException)
+                {
+                    transaction.Rollback();
+                    connection.Close();
+                    throw;
+                }
 
                 bool hadError = false;
                 // Events before the first timed, non-header event are skipped. If no such event
@@ -840,7 +853,7 @@ namespace Gardavan.Data
         private int AddSyncRecord(int id, Event first, Event last)
         {
             SQLiteCommand command = new SQLiteCommand(connection);
-            command.CommandText = "INSERT INTO SYNC VALUES(NULL, '" + BuildSqliteDate(DateTime.Now) + "', '";
+            command.CommandText = "INSERT INTO SYNC VALUES(NULL, '" + BuildSqliteDate(DateTime.Now) + "', ";
             if (id == -1)
             {
                 command.CommandText += "NULL";
@@ -849,21 +862,18 @@ namespace Gardavan.Data
             {
                 command.CommandText += id.ToString();
             }
-            command.CommandText += "', '" + BuildSqliteDate((DateTime)first.EventDateTime) + "', '" + BuildSqliteDate((DateTime)last.EventDateTime) + "');";
+            command.CommandText += ", '" + BuildSqliteDate((DateTime)first.EventDateTime) + "', '" + BuildSqliteDate((DateTime)last.EventDateTime) + "');";
             int syncId = -1;
 
             try
             {
                 command.ExecuteNonQuery();
+                // This is the connection's last inserted rowid, the new row's; a failed insert
+                // keeps -1.
+                syncId = (int)command.Connection.LastInsertRowId;
             }
             catch (Exception)
             { }
-            finally
-            {
-                // This is the connection's last inserted rowid, read even if the insert threw. In
-                // that case it belongs to whatever row was inserted before.
-                syncId = (int)command.Connection.LastInsertRowId;
-            }
 
             return syncId;
         }
@@ -1288,8 +1298,8 @@ namespace Gardavan.Data
                     summary.LeakTime = new TimeSpan(long.Parse(reader.GetString(7)));
                     summary.StartTime = reader.GetDateTime(8);
                     summary.EndTime = reader.GetDateTime(9);
-                    summary.PressureSum = reader.GetDouble(10);
-                    summary.PressureCount = reader.GetInt32(11);
+                    summary.PressureSum = reader.IsDBNull(10) ? (double?)null : reader.GetDouble(10);
+                    summary.PressureCount = reader.IsDBNull(11) ? (int?)null : reader.GetInt32(11);
                     results.Add(summary);
                 }
             }
@@ -1355,7 +1365,7 @@ namespace Gardavan.Data
                 {
                     Event e = new Event();
                     e.EventType = (DatabaseRecordType)reader.GetInt32(0);
-                    e.EventDateTime = reader.GetDateTime(3);
+                    e.EventDateTime = reader.IsDBNull(3) ? (DateTime?)null : reader.GetDateTime(3);
                     e.SyncId = reader.GetInt32(8);
                     e.Value = reader.IsDBNull(9) ? (int?)null : reader.GetInt32(9);
                     events.Add(e);
@@ -1399,7 +1409,7 @@ namespace Gardavan.Data
             {
                 while (reader.Read())
                 {
-                    // A row that fails a cast is skipped and the rest are still read.
+                    // A row that fails a cast or a parse is skipped and the rest are still read.
                     try
                     {
                         EventSummary summary = new EventSummary();
@@ -1422,7 +1432,7 @@ namespace Gardavan.Data
                         summary.PressureCount = reader.IsDBNull(11) ? (int?)null : int.Parse(reader.GetValue(11).ToString());
                         results.Add(summary);
                     }
-                    catch (System.InvalidCastException)
+                    catch (Exception ex) when (ex is InvalidCastException || ex is FormatException)
                     {
                     }
                 }
@@ -1657,7 +1667,11 @@ namespace Gardavan.Data
                 command.Transaction = transaction;
                 foreach (EventSummary summary in summaries)
                 {
-                    command.CommandText = "INSERT OR REPLACE INTO EventSummaryDaily VALUES(" + BuildSqliteIntPossibleNull(summary.DeviceId) + ", '" + summary.SummaryDate.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.TotalTreatmentTime.Ticks.ToString() + "', '" + summary.TreatmentTime.Ticks.ToString() + "', '" + summary.ApneaCount.ToString() + "', '" + summary.HypopneaCount.ToString() + "', '" + summary.LeakCount.ToString() + "', '" + summary.LeakTime.Ticks.ToString() + "', '" + summary.StartTime.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.EndTime.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.PressureSum.ToString() + "', '" + summary.PressureCount.ToString() + "');";
+                    command.CommandText = "INSERT OR REPLACE INTO EventSummaryDaily VALUES(" + BuildSqliteIntPossibleNull(summary.DeviceId) + ", '" + summary.SummaryDate.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.TotalTreatmentTime.Ticks.ToString() + "', '" + summary.TreatmentTime.Ticks.ToString() + "', '" + summary.ApneaCount.ToString() + "', '" + summary.HypopneaCount.ToString() + "', '" + summary.LeakCount.ToString() + "', '" + summary.LeakTime.Ticks.ToString() + "', '" + summary.StartTime.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.EndTime.ToString("yyyy-MM-dd HH:mm:ss") + "', @pressureSum, @pressureCount);";
+                    // A missing pressure is stored as NULL.
+                    command.Parameters.Clear();
+                    command.Parameters.Add(new SQLiteParameter("@pressureSum", (object)summary.PressureSum ?? DBNull.Value));
+                    command.Parameters.Add(new SQLiteParameter("@pressureCount", (object)summary.PressureCount ?? DBNull.Value));
 
                     try
                     {
@@ -1722,7 +1736,11 @@ namespace Gardavan.Data
                 command.Transaction = transaction;
                 foreach (EventSummary summary in summaries)
                 {
-                    command.CommandText = "INSERT OR REPLACE INTO EventSummaryHalfHour VALUES(" + BuildSqliteIntPossibleNull(summary.DeviceId) + ", '" + summary.SummaryDate.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.TotalTreatmentTime.Ticks.ToString() + "', '" + summary.TreatmentTime.Ticks.ToString() + "', '" + summary.ApneaCount.ToString() + "', '" + summary.HypopneaCount.ToString() + "', '" + summary.LeakCount.ToString() + "', '" + summary.LeakTime.Ticks.ToString() + "', '" + summary.StartTime.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.EndTime.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.PressureSum.ToString() + "', '" + summary.PressureCount.ToString() + "');";
+                    command.CommandText = "INSERT OR REPLACE INTO EventSummaryHalfHour VALUES(" + BuildSqliteIntPossibleNull(summary.DeviceId) + ", '" + summary.SummaryDate.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.TotalTreatmentTime.Ticks.ToString() + "', '" + summary.TreatmentTime.Ticks.ToString() + "', '" + summary.ApneaCount.ToString() + "', '" + summary.HypopneaCount.ToString() + "', '" + summary.LeakCount.ToString() + "', '" + summary.LeakTime.Ticks.ToString() + "', '" + summary.StartTime.ToString("yyyy-MM-dd HH:mm:ss") + "', '" + summary.EndTime.ToString("yyyy-MM-dd HH:mm:ss") + "', @pressureSum, @pressureCount);";
+                    // A missing pressure is stored as NULL.
+                    command.Parameters.Clear();
+                    command.Parameters.Add(new SQLiteParameter("@pressureSum", (object)summary.PressureSum ?? DBNull.Value));
+                    command.Parameters.Add(new SQLiteParameter("@pressureCount", (object)summary.PressureCount ?? DBNull.Value));
 
                     try
                     {

@@ -198,8 +198,9 @@ namespace Gardavan.Data
 
             byte[] tReturnMessage;
             bool tRet = DeviceCommunication.SendMessage(tMessage, out tReturnMessage);
-            // The count is big-endian in reply bytes 3 and 4: 0x01, 0x2C gives 300.
-            tNumOfRecords = (tReturnMessage[3] << 8) + tReturnMessage[4];
+            // The count is big-endian in reply bytes 3 and 4: 0x01, 0x2C gives 300. A failed
+            // request gives 0.
+            tNumOfRecords = tRet ? (tReturnMessage[3] << 8) + tReturnMessage[4] : 0;
 
             return tRet;
         }
@@ -294,10 +295,10 @@ namespace Gardavan.Data
                     // Request recipe in new format for returning zBreath
                     tMessage[0] = 0x5D;   //Z1_GET_RECIPE_PREFIX
                     tMessage[1] = Z1Comm.MSGLEN_RequestingData;
-                    // The result of this second request is not checked; its byte 3 is used as is.
-                    DeviceCommunication.SendMessage(tMessage, out tReturnMessage);
+                    // If this second request fails, the breathe mode keeps its default.
                     tmpPrescriptionRecipe.TreatmentMode = 0;
-                    tmpPrescriptionRecipe.BreatheMode = Convert.ToByte(tReturnMessage[3]);
+                    if (DeviceCommunication.SendMessage(tMessage, out tReturnMessage))
+                        tmpPrescriptionRecipe.BreatheMode = Convert.ToByte(tReturnMessage[3]);
                 }
 
                 success = true;
@@ -340,8 +341,9 @@ namespace Gardavan.Data
                     // Request recipe in new format for returning zBreath
                     tMessage[0] = 0x5D;   //Z1_GET_RECIPE_PREFIX
                     tMessage[1] = Z1Comm.MSGLEN_RequestingData;
-                    DeviceCommunication.SendMessage(tMessage, out tReturnMessage);
-                    returnRecipe.ZBreath = tReturnMessage[3];
+                    // If this second request fails, ZBreath stays unknown.
+                    if (DeviceCommunication.SendMessage(tMessage, out tReturnMessage))
+                        returnRecipe.ZBreath = tReturnMessage[3];
                 }
 
                 success = true;

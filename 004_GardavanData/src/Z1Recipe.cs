@@ -29,10 +29,9 @@ namespace Gardavan.Data
 
         public const double Default_CPAPTreatmentPressure = 8.0;
         /// <summary>
-        /// Named max is 4.0 and min is 10.0, so the APAP defaults have max below min; the
-        /// constructor uses Min_TreatmentPressure for the max, which is also 4.0.
+        /// The APAP range defaults to 10.0 up to the highest treatment pressure.
         /// </summary>
-        public const double Default_APAPMaxPressure = 4.0;
+        public const double Default_APAPMaxPressure = Max_TreatmentPressure;
         public const double Default_APAPMinPressure = 10.0;
         /// <summary>
         /// Values outside 0 to 2 are not rejected by the TreatmentMode setter.
@@ -160,7 +159,7 @@ namespace Gardavan.Data
 
             // These APAP and mode values survive a successful file read unless the file is 11
             // bytes long, since only then does FromByteArray set them.
-            APAPMaxPressure = Min_TreatmentPressure;
+            APAPMaxPressure = Default_APAPMaxPressure;
             APAPMinPressure = Default_APAPMinPressure;
             TreatmentMode = Default_TreatmentMode;
             BreatheMode = Default_BreatheMode;
@@ -183,7 +182,7 @@ namespace Gardavan.Data
                 PatientRampMinPressure = Default_PatientRampMinPressure;
                 RampEnabled = Default_RampEnabled;
                 AllowPatientOverride = Default_AllowPatientOverride;
-                APAPMaxPressure = Min_TreatmentPressure;
+                APAPMaxPressure = Default_APAPMaxPressure;
                 APAPMinPressure = Default_APAPMinPressure;
                 TreatmentMode = Default_TreatmentMode;
                 BreatheMode = Default_BreatheMode;

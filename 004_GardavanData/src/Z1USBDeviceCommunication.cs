@@ -171,8 +171,8 @@ namespace Gardavan.Data
         /// </remarks>
         public bool DeviceAttached(ushort VendorID, ushort ProductID)
         {
-            // Produces e.g. "Vid_2954&Pid_0100"; Contains is case-sensitive, so this depends on
-            // how WMI writes instance names.
+            // Produces e.g. "Vid_2954&Pid_0100", matched whatever case WMI writes instance names
+            // in.
             string DeviceId = @"Vid_" + VendorID.ToString("x4") + @"&Pid_" + ProductID.ToString("x4");            
             try
             {
@@ -185,7 +185,7 @@ namespace Gardavan.Data
                     // ManagementException catch does not handle.
                     string instanceName = (string)moInstanceName["InstanceName"];
 
-                    if (instanceName.Contains(DeviceId))
+                    if (instanceName.IndexOf(DeviceId, StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         return true;
                     }
@@ -201,12 +201,13 @@ namespace Gardavan.Data
         }
 
         /// <summary>
-        /// Disconnect the device
+        /// Disconnect the device and stop polling for it; FindDevice starts polling again.
         /// </summary>
         public void Disconnect()
         {
             lock (lockObj)
             {
+                deviceConnectionTimer.Stop();
                 hid.Disconnect();
 
                 mConnected = false;

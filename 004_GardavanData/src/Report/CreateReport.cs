@@ -25,8 +25,8 @@ namespace Gardavan.Data.Report
         public CreateReport()
         {
             // Both fonts are embedded with IDENTITY_H so non-Latin text from the resource strings
-            // and patient fields renders; both use the same name but different font bytes.
-            regularBaseFont = BaseFont.CreateFont("irohamaru_mikami_Medium.ttf", BaseFont.IDENTITY_H, true, true, Properties.Resources.irohamaru_mikami_Regular, null);
+            // and patient fields renders; each has its own name, so the font cache keeps both.
+            regularBaseFont = BaseFont.CreateFont("irohamaru_mikami_Regular.ttf", BaseFont.IDENTITY_H, true, true, Properties.Resources.irohamaru_mikami_Regular, null);
             boldBaseFont = BaseFont.CreateFont("irohamaru_mikami_Medium.ttf", BaseFont.IDENTITY_H, true, true, Properties.Resources.irohamaru_mikami_Medium, null);
 
             blackFont = new Font(regularBaseFont, 12);
