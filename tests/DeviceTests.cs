@@ -222,6 +222,7 @@ namespace Gardavan.Tests
             Assert.Equal(0, recipe.TreatmentMode);
             Assert.Equal(2, recipe.BreatheMode);
             Assert.Equal(Z1Recipe.Default_APAPMinPressure, recipe.APAPMinPressure);
+            Assert.True(recipe.APAPMaxPressure > recipe.APAPMinPressure);
         }
     }
 }
