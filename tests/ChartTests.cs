@@ -68,7 +68,7 @@ namespace Gardavan.Tests
             Assert.Contains("7h 45m", SummaryText());
 
             ((CustomButton)win.Controls.Find("btnCtTypeLeaks", true)[0]).PerformClick();
-            Assert.Equal(new[] { 6 }, Bars(win).Select((value, slot) => new { value, slot }).Where(b => b.value > 0).Select(b => b.slot));
+            Assert.Equal(new[] { 7 }, Bars(win).Select((value, slot) => new { value, slot }).Where(b => b.value > 0).Select(b => b.slot));
 
             Assert.False(win.Controls.Find("btnNext", true)[0].Enabled);
             ((CustomButton)win.Controls.Find("btnPrev", true)[0]).PerformClick();
@@ -99,6 +99,14 @@ namespace Gardavan.Tests
 
             ClickBar(week, win, 2);
             Assert.Equal(new DateTime(2024, 3, 5, 12, 0, 0), App.Chart<DayChart>().Index.Index);
+
+            // A day that is not loaded yet is loaded behind the please-wait box, which then closes.
+            week.Index.Index = new DateTime(2024, 1, 14, 12, 0, 0);
+            week.ShowChart();
+            ClickBar(week, win, 1);
+            Assert.Equal(new DateTime(2024, 1, 15, 12, 0, 0), App.Chart<DayChart>().Index.Index);
+            for (int i = 0; i < 100 && Application.OpenForms.OfType<PleaseWait>().Any(); i++) { Application.DoEvents(); System.Threading.Thread.Sleep(20); }
+            Assert.Empty(Application.OpenForms.OfType<PleaseWait>());
         }
 
         [Fact]
@@ -133,6 +141,30 @@ namespace Gardavan.Tests
 
             ClickBar(usage, win, 5);
             Assert.Equal(new DateTime(2024, 3, 6, 12, 0, 0), App.Chart<DayChart>().Index.Index);
+        }
+
+        [Fact]
+        public void ComplianceNamesTheFirstPeriodWithEnoughNights()
+        {
+            App.StoreNights("compliance.db", 22, Enumerable.Range(0, 21).Select(day => new DateTime(2024, 3, 1, 22, 0, 0).AddDays(day)).ToArray());
+            using (App.MainWindow("compliance.db", 22))
+            {
+                string message = null;
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (sender, e) =>
+                {
+                    var box = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.GetType().Name == "MessageBoxForm");
+                    if (box == null) return;
+                    timer.Stop();
+                    message = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                    box.Close();
+                };
+                timer.Start();
+
+                typeof(UsageChart).GetMethod("ShowCompliancePopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(App.Chart<UsageChart>(), null);
+
+                Assert.Contains("from 02/21/2024 to 03/21/2024", message);
+            }
         }
 
         [Fact]

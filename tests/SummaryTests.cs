@@ -38,8 +38,8 @@ namespace Gardavan.Tests
             Assert.Equal(Evening, treatment.TreatmentStartDate);
             Assert.Equal(Evening.AddHours(8), treatment.TreatmentStopDate);
             var leak = Assert.Single(facade.GetEventLeakStartStop(DateTime.MinValue, DateTime.MaxValue, 3));
-            Assert.Equal(Evening.AddHours(3), leak.LeakStartDate);
-            Assert.Equal(Evening.AddHours(3.25), leak.LeakStopDate);
+            Assert.Equal(Evening.AddMinutes(220), leak.LeakStartDate);
+            Assert.Equal(Evening.AddMinutes(235), leak.LeakStopDate);
         }
 
         [Fact]

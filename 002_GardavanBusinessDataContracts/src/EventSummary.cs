@@ -62,8 +62,7 @@ namespace Gardavan.Business.DataContracts
                 }
                 else
                 {
-                    // Uses TimeSpan.Hours, the hour part only, so a 25-hour total counts as 1.
-                    return ((double)(this.Summaries.Where(s => s.TotalTreatmentTime.Hours >= Gardavan.Common.Config.ComplianceThreshold).Count()) / DateTime.DaysInMonth(this.SummaryDate.Year, this.SummaryDate.Month));
+                    return ((double)(this.Summaries.Where(s => s.TotalTreatmentTime.TotalHours >= Gardavan.Common.Config.ComplianceThreshold).Count()) / DateTime.DaysInMonth(this.SummaryDate.Year, this.SummaryDate.Month));
                 }
             }
             // The derived members take no value from the contract serializer.
@@ -82,7 +81,7 @@ namespace Gardavan.Business.DataContracts
                 else
                 {
                     // Count of compliant nights, returned as a double.
-                    return this.Summaries.Where(s => s.TotalTreatmentTime.Hours >= Gardavan.Common.Config.ComplianceThreshold).Count();
+                    return this.Summaries.Where(s => s.TotalTreatmentTime.TotalHours >= Gardavan.Common.Config.ComplianceThreshold).Count();
                 }
             }
             private set { }

@@ -325,18 +325,6 @@ namespace Gardavan.UI {
                         }
                     }
                 }
-            } else if (Config.ChartType == ChartType.Month) {
-                // The usage chart holds months of days: the months of the range are taken with
-                // their days trimmed to the range, and each month's usage is rebuilt from its days.
-                export = summaries.Where(s => s.Key >= startDate.SetDate(startDate.Year, startDate.Month, 1, 12, 0, 0) && s.Key <= endDate.SetDate(endDate.Year, endDate.Month, 1, 12, 0, 0)).Select(x => new EventSummary(x.Value)).ToList();
-                foreach (EventSummary months in export) {
-                    months.Summaries = months.Summaries.Where(s => s.SummaryDate >= startDate && s.SummaryDate <= endDate).ToList();
-                    months.Clear();
-                    foreach (EventSummary days in months.Summaries) {
-                        months.TreatmentTime += days.TreatmentTime;
-                        months.TotalTreatmentTime += days.TotalTreatmentTime;
-                    }
-                }
             } else {
                 // Any other chart type exports an empty list.
                 export = new List<EventSummary>();
@@ -520,7 +508,8 @@ namespace Gardavan.UI {
                 } else {
                     // For own day data, the selected day may not be cached yet. It is loaded
                     // synchronously while a please-wait dialog runs modally on a worker thread,
-                    // and the dialog is closed through SafeInvoke once the load finishes.
+                    // and the dialog is closed through SafeInvoke once the load ends, also when it
+                    // throws.
                     if (!Summaries.ContainsKey(Index.Index)) {
                         var wait = new PleaseWait(app.Location, app.Width, app.Height);
                         var waiter = new BackgroundWorker();
@@ -529,8 +518,11 @@ namespace Gardavan.UI {
                             wait.Dispose();
                         };
                         waiter.RunWorkerAsync();
-                        AddSummaries(Index.Index);
-                        Utils.Utils.SafeInvoke(wait, () => { wait.Close(); });
+                        try {
+                            AddSummaries(Index.Index);
+                        } finally {
+                            Utils.Utils.SafeInvoke(wait, () => { wait.Close(); });
+                        }
                     }
                     // The own-data day picker is bounded by minimumDate and maximumDate rather
                     // than by the index range. Every other picker uses Index.Min and Index.Max.
@@ -553,8 +545,11 @@ namespace Gardavan.UI {
                         wait.Dispose();
                     };
                     waiter.RunWorkerAsync();
-                    AddSummaries(Index.Index);
-                    Utils.Utils.SafeInvoke(wait, () => { wait.Close(); });
+                    try {
+                        AddSummaries(Index.Index);
+                    } finally {
+                        Utils.Utils.SafeInvoke(wait, () => { wait.Close(); });
+                    }
                 }
                 ShowChart();
             }

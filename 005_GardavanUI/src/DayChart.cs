@@ -240,8 +240,8 @@ namespace Gardavan.UI
                 // entries spanning two days can match on the same clock time.
                 if(Config.CurrentChartType == Common.Enums.ChartViewType.LeakView)
                 {
-                    //Get the FIRST event with a leak that occurs after the timespan
-                    summaryForTimespan = summariesToDisplay.Where(s => s.LeakCount != 0 && s.SummaryDate.Hour == currentDate.Hour && s.SummaryDate.Minute >= currentDate.Minute)
+                    //Get the FIRST event with a leak that occurs in the timespan
+                    summaryForTimespan = summariesToDisplay.Where(s => s.LeakCount != 0 && s.SummaryDate.Hour == currentDate.Hour && s.SummaryDate.Minute >= currentDate.Minute && s.SummaryDate.Minute < currentDate.Minute + 30)
                                                            .OrderBy(s => s.SummaryDate)
                                                            .FirstOrDefault();
                     summariesToDisplay.Remove(summaryForTimespan);

@@ -73,10 +73,14 @@ namespace Gardavan.UI
     }
 
     /// <summary>
-    /// A borderless "please wait" box centred over the given area.
+    /// A borderless "please wait" box centred over the given area. It is shown on a worker thread
+    /// while the caller loads, so Close may come before it is shown or from another thread: it is
+    /// noted, and the box closes itself on its own thread once shown.
     /// </summary>
     public class PleaseWait : Form
     {
+        private volatile bool closeRequested;
+
         public PleaseWait(Point location, int width, int height)
         {
             Text = Resources.dialog_please_wait_title;
@@ -85,6 +89,19 @@ namespace Gardavan.UI
             Size = new Size(220, 60);
             Location = new Point(location.X + (width - Width) / 2, location.Y + (height - Height) / 2);
             Controls.Add(new Label { Text = Resources.dialog_please_wait, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, BorderStyle = BorderStyle.FixedSingle });
+        }
+
+        public new void Close()
+        {
+            closeRequested = true;
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, args) => { if (closeRequested) { timer.Dispose(); base.Close(); } };
+            timer.Start();
         }
     }
 

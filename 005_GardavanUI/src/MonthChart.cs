@@ -359,16 +359,21 @@ namespace Gardavan.UI
 
                     // The week chart loads using this month's index date. AddSummaries rounds that
                     // date to its month, and it returns without loading if that month is already
-                    // preloaded.
-                    weekChart.AddSummaries(Index.Index);
-                    Hide();
-                    weekChart.ShowChart();
-
-                    wait.SafeInvoke(new MethodInvoker(delegate
-                        {
-                            wait.Close();
-                        })
-                     );
+                    // preloaded. The dialog is closed also when loading throws.
+                    try
+                    {
+                        weekChart.AddSummaries(Index.Index);
+                        Hide();
+                        weekChart.ShowChart();
+                    }
+                    finally
+                    {
+                        wait.SafeInvoke(new MethodInvoker(delegate
+                            {
+                                wait.Close();
+                            })
+                         );
+                    }
                 }
                 else
                 {

@@ -286,16 +286,21 @@ namespace Gardavan.UI
                     };
                     worker.RunWorkerAsync();
 
-                    dayChart.AddSummaries(this.Index.Index);
-                    this.Hide();
-                    
-                    // The day index is set after AddSummaries, because that call loads the days
-                    // the index points to.
-                    dayChart.Index.Index = summary.SummaryDate;
-                    dayChart.ShowChart();
+                    try
+                    {
+                        dayChart.AddSummaries(this.Index.Index);
+                        this.Hide();
 
-                    //Close the dialog while invoking on the new dialog
-                    Utils.Utils.SafeInvoke(wait, () => wait.Close());
+                        // The day index is set after AddSummaries, because that call loads the days
+                        // the index points to.
+                        dayChart.Index.Index = summary.SummaryDate;
+                        dayChart.ShowChart();
+                    }
+                    finally
+                    {
+                        //Close the dialog while invoking on the new dialog, also when loading throws
+                        Utils.Utils.SafeInvoke(wait, () => wait.Close());
+                    }
                 }
                 else
                 {
@@ -342,9 +347,9 @@ namespace Gardavan.UI
 
                 var endDate = startDate.AddDays(Config.ComplianceTimePeriodDays);
 
-                // Each window is inclusive at both ends, so it spans ComplianceTimePeriodDays + 1
-                // days.
-                var sums = dayChart.Summaries.Where(sum => sum.Value.SummaryDate >= startDate && sum.Value.SummaryDate <= endDate).Select(sum => new EventSummary(sum.Value)).ToList();
+                // Each window includes its start and excludes its end, so it spans
+                // ComplianceTimePeriodDays days.
+                var sums = dayChart.Summaries.Where(sum => sum.Value.SummaryDate >= startDate && sum.Value.SummaryDate < endDate).Select(sum => new EventSummary(sum.Value)).ToList();
                 // The start advances before the empty check, so an empty window still moves the
                 // search forward.
                 startDate = startDate.AddDays(1);
@@ -356,27 +361,27 @@ namespace Gardavan.UI
                     var sum = sums[i];
                     if (sum != null)
                     {
-                        // Hours is only the hours component of the TimeSpan, so a day of 25 hours
-                        // counts as 1.
-                        if (sum.TotalTreatmentTime.Hours >= Config.ComplianceThreshold)
+                        if (sum.TotalTreatmentTime.TotalHours >= Config.ComplianceThreshold)
                         {
                             daysAddedUp += 1;
                         }
                     }
                 }
 
-                // Success needs strictly more qualifying days than ComplianceMinDays.
-                if (daysAddedUp > Config.ComplianceMinDays)
+                // Success needs at least ComplianceMinDays qualifying days; the start steps back to
+                // the compliant window's first day.
+                if (daysAddedUp >= Config.ComplianceMinDays)
                 {
+                    startDate = startDate.AddDays(-1);
                     break;
                 }
             }
 
-            // A break leaves startDate one day past the compliant window's start, and that date is
-            // what the message shows. A search that ran to the end reports non-compliance.
+            // A break leaves startDate on the compliant window's first day, and the message shows
+            // that window. A search that ran to the end reports non-compliance.
             if (startDate.Date < oldestDate.Date)
             {
-                MessageBox.Show(statusMessage + string.Format(Resources.chart_usage_message_compliance_time_period, Config.ComplianceTimePeriodDays, startDate.ToShortDateString(), startDate.AddDays(30).ToShortDateString()) + addMessage);
+                MessageBox.Show(statusMessage + string.Format(Resources.chart_usage_message_compliance_time_period, Config.ComplianceTimePeriodDays, startDate.ToShortDateString(), startDate.AddDays(Config.ComplianceTimePeriodDays - 1).ToShortDateString()) + addMessage);
             }
             else
             {

@@ -273,12 +273,17 @@ namespace Gardavan.UI
                     };
                     worker.RunWorkerAsync();
 
-                    dayChart.AddSummaries(this.Index.Index);
-                    this.Hide();
-                    dayChart.ShowChart();
-
-                    //Close the dialog while invoking it on the new dialog
-                    Utils.Utils.SafeInvoke(wait, () => wait.Close());
+                    try
+                    {
+                        dayChart.AddSummaries(this.Index.Index);
+                        this.Hide();
+                        dayChart.ShowChart();
+                    }
+                    finally
+                    {
+                        //Close the dialog while invoking it on the new dialog, also when loading throws
+                        Utils.Utils.SafeInvoke(wait, () => wait.Close());
+                    }
                 }
                 else
                 {

@@ -18,11 +18,12 @@ namespace Gardavan.UI.Utils
                 control.Invoke(new Action(() => SafeInvoke(control, methodInvoker)));
             else
             {
-                // Checked only on the owning thread, so a disposed control skips the update.
+                // Checked only on the owning thread, so a disposed control skips the update. A
+                // control whose window is not made yet needs no invoke and runs it directly.
                 if (control.IsDisposed)
                     return;
 
-                control.Invoke(methodInvoker);
+                methodInvoker();
             }
         }
     }
