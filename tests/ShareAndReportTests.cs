@@ -41,6 +41,11 @@ namespace Gardavan.Tests
             return file;
         }
 
+        static string Output(string tool, string arguments)
+        {
+            return Process.Start(new ProcessStartInfo(tool, arguments) { RedirectStandardOutput = true, UseShellExecute = false }).StandardOutput.ReadToEnd();
+        }
+
         [Fact]
         public void SharedDataIsViewedAsGuestData()
         {
@@ -88,14 +93,13 @@ namespace Gardavan.Tests
 
             new CreateReport().generateReport(pdf, report);
 
-            var text = System.Text.RegularExpressions.Regex.Replace(Process.Start(new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false }).StandardOutput.ReadToEnd(), @"\s+", " ");
+            var text = System.Text.RegularExpressions.Regex.Replace(Output("pdftotext", "\"" + pdf + "\" -"), @"\s+", " ");
             foreach (var line in new[] { "Surname: Doe", "Patient ID: P-77", "Total nights in range: 8", "Nights used: 4", "Percent of nights used: 50",
                 "Nights meeting the minimum: 4", "Pressure P95: 11.0 cmH2O", "Leaks per night: 1.0", "Apneas and hypopneas per night: 5.0", "AHI: 0.65",
                 "Serial number: Z1R1", "Mode: APAP", "Minimum pressure: 6 cmH2O", "Maximum pressure: 15 cmH2O", "Z-Breathe: 2" })
                 Assert.Contains(line, text);
             Assert.Equal(800, report.usageGraphBitmap.Width);
-            var fonts = Process.Start(new ProcessStartInfo("pdffonts", "\"" + pdf + "\"") { RedirectStandardOutput = true, UseShellExecute = false }).StandardOutput.ReadToEnd();
-            Assert.Contains("Bold", fonts);
+            Assert.Contains("Bold", Output("pdffonts", "\"" + pdf + "\""));
         }
     }
 }
